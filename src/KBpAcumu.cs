@@ -54,8 +54,12 @@ namespace KBpAcumuBD
                 g_valueA = valueA;
                 g_valueB = valueB;
 
-                // Replaces the channel without closing the old one. Every wrapper method then uses
-                // the new channel, and Dispose acts only on the latest one.
+                // Aborts the old channel and replaces it. Every wrapper method then uses the new
+                // channel, and Dispose acts only on the latest one.
+                if (com != null)
+                {
+                    ((System.ServiceModel.IClientChannel)com).Abort();
+                }
                 com = new KactusDiscovery.ServiceWrapper<ServiceReference.IAccumulationWcfService>(valueA, valueB).Channel;
               
             }
@@ -120,18 +124,10 @@ namespace KBpAcumuBD
                     }
 
                 }
-                catch (System.TimeoutException)
+                catch (System.TimeoutException e)
                 {
-                    InicializaServer();
-                    object obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                    if (obj == null)
-                    {
-                        return System.DBNull.Value;
-                    }
-                    else
-                    {
-                        return obj;
-                    }
+                    // The server may still apply the delta, so it is not sent again.
+                    throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
                 }
                 catch (Exception e)
                 {
@@ -571,14 +567,10 @@ namespace KBpAcumuBD
                     pDataOUT = datosSalida;
                     return resultado;
                 }
-                catch (System.TimeoutException)
+                catch (System.TimeoutException e)
                 {
-                    InicializaServer();
-                    object[] parametros = (object[])pDataIN;
-                    object[] datosSalida;
-                    int resultado = com.EjecutarSQL(parametros, out datosSalida, out pStError);
-                    pDataOUT = datosSalida;
-                    return resultado;
+                    // The server may still run the statement, so it is not run again.
+                    throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
                 }
                 catch (Exception e)
                 {

@@ -1,5 +1,9 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace KBpAcumuBD.Tests
@@ -30,6 +34,24 @@ namespace KBpAcumuBD.Tests
         {
             acumu.EjecutarSQL(new object[] { "create table " + tabla + " (codigo text, valor integer)" }, out object salida, out string error);
             acumu.EjecutarSQL(new object[] { "insert into " + tabla + " values ('A', 1), ('B', 2), ('C', 3)" }, out salida, out error);
+        }
+
+        /// <summary>
+        /// Makes llamada on acumu with a one-second call timeout while another session keeps the
+        /// database locked by a slow write, so that the call times out before the server carries
+        /// it out. Gives what the call threw, once the server is done with it.
+        /// </summary>
+        Exception Expira(KBpAcumu acumu, Action llamada)
+        {
+            var canal = (IContextChannel)typeof(KBpAcumu).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(acumu);
+            canal.OperationTimeout = TimeSpan.FromSeconds(1);
+            using var otra = Conecta();
+            var lenta = Task.Run(() => otra.EjecutarSQL(new object[] { "create table lenta" + Guid.NewGuid().ToString("N") + " as with recursive n(x) as (select 1 union all select x + 1 from n where x < 4000000) select count(*) from n" }, out object salida, out string error));
+            Thread.Sleep(500);
+            var error = Record.Exception(llamada);
+            lenta.Wait();
+            Thread.Sleep(1000);
+            return error;
         }
 
         [Fact]
@@ -79,6 +101,12 @@ namespace KBpAcumuBD.Tests
             Assert.Equal(new object[] { new object[] { "A", 7L } }, salida);
             Assert.Equal(1, acumu.EjecutarSQL(new object[] { "selec 1" }, out salida, out error));
             Assert.Contains("syntax error", error);
+
+            // A statement whose call times out is not run a second time.
+            var tiempo = Expira(acumu, () => acumu.EjecutarSQL(new object[] { "insert into sql5 values ('B', 8)" }, out salida, out error));
+            Assert.EndsWith(Inactividad, Assert.IsType<COMException>(tiempo).Message);
+            acumu.EjecutarSQL(new object[] { "select count(*) from sql5" }, out salida, out error);
+            Assert.Equal(new object[] { new object[] { 2L } }, salida);
         }
 
         [Fact]
@@ -150,6 +178,12 @@ namespace KBpAcumuBD.Tests
             Assert.Equal(0, errores);
             acumu.EjecutarSQL(new object[] { "select count(*) from cambios12" }, out object salida, out string error);
             Assert.Equal(new object[] { new object[] { 5L } }, salida);
+
+            // A delta whose call times out is not sent a second time.
+            var tiempo = Expira(acumu, () => acumu.AS_ApplyUpdates("cambios12", new object[] { new object[] { "F", 6 } }, 0, out errores, ref owner));
+            Assert.EndsWith(Inactividad, Assert.IsType<COMException>(tiempo).Message);
+            acumu.EjecutarSQL(new object[] { "select count(*) from cambios12" }, out salida, out error);
+            Assert.Equal(new object[] { new object[] { 6L } }, salida);
         }
 
         [Fact]
