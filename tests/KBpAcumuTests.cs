@@ -46,7 +46,7 @@ namespace KBpAcumuBD.Tests
             var canal = (IContextChannel)typeof(KBpAcumu).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(acumu);
             canal.OperationTimeout = TimeSpan.FromSeconds(1);
             using var otra = Conecta();
-            var lenta = Task.Run(() => otra.EjecutarSQL(new object[] { "create table lenta" + Guid.NewGuid().ToString("N") + " as with recursive n(x) as (select 1 union all select x + 1 from n where x < 4000000) select count(*) from n" }, out object salida, out string error));
+            var lenta = Task.Run(() => otra.EjecutarSQL(new object[] { "create table lenta" + Guid.NewGuid().ToString("N") + " as with recursive n(x) as (select 1 union all select x + 1 from n where x < 16000000) select count(*) from n" }, out object salida, out string error));
             Thread.Sleep(500);
             var error = Record.Exception(llamada);
             lenta.Wait();
