@@ -35,7 +35,7 @@ namespace KBpAcumuBD
         /// </summary>
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -44,15 +44,15 @@ namespace KBpAcumuBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
 
            
 
             public void Set_Appserver(string valueA, string valueB)
             {
-                g_valueA = valueA;
-                g_valueB = valueB;
+                g_servidor = valueA;
+                g_puerto = valueB;
 
                 // Aborts the old channel and replaces it. Every wrapper method then uses the new
                 // channel, and Dispose acts only on the latest one.
