@@ -240,7 +240,7 @@ namespace KBpAcumuBD
             {
                 try
                 {
-                    return com.AS_GetProviderNames(); ;
+                    return com.AS_GetProviderNames();
                 }
                 catch (FaultException ex)
                 {
@@ -346,9 +346,8 @@ namespace KBpAcumuBD
                     g_data_in = p_data_in;
                     // Login data has to arrive as an object[]. Any other type ends in the general
                     // handler as a COMException.
-                    object[] datosEntrada = (object[])p_data_in;
                     object[] datosSalida;
-                    int resultado = com.ProgramLogin(datosEntrada, out datosSalida, out p_txtError);
+                    int resultado = com.ProgramLogin((object[])p_data_in, out datosSalida, out p_txtError);
                     p_data_out = datosSalida;
                     return resultado;
                 }
@@ -470,9 +469,8 @@ namespace KBpAcumuBD
                 {
                     // The program list has to be an object[]. A DBNull or scalar fails the cast
                     // and is reported as a COMException.
-                    object[] programas = (object[])pArrPrograma;
                     object[] datosSalida;
-                    com.BuscarPathProgramaArreglo(programas, pStParams, pStTipUsua, pStCodUsua, out datosSalida);
+                    com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out datosSalida);
                     pDataOUT = datosSalida;
                 }
                 catch (FaultException ex)
@@ -497,9 +495,7 @@ namespace KBpAcumuBD
             {
                 try
                 {
-                    object[] parametros = (object[])pDataIN;
-                    int resultado = com.GenerarRMT(parametros);
-                    return resultado;
+                    return com.GenerarRMT((object[])pDataIN);
                 }
                 catch (FaultException ex)
                 {
@@ -523,8 +519,7 @@ namespace KBpAcumuBD
             {
                 try
                 {
-                    object[] parametros = (object[])pDataIN;
-                    com.AsignaEmpresa(parametros);
+                    com.AsignaEmpresa((object[])pDataIN);
                 }
                 catch (FaultException ex)
                 {
